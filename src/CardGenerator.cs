@@ -31,6 +31,8 @@ public partial class CardGenerator : Node
 		// The key is a literal placeholder, so requests only succeed once a real key is supplied
 		// here.
 		_api = new OpenAIAPI("YOUR_OPENAI_API_KEY");
+		// OPENAI_API_URL_FORMAT, where set, points the client at another chat service.
+		_api.ApiUrlFormat = Environment.GetEnvironmentVariable("OPENAI_API_URL_FORMAT") ?? _api.ApiUrlFormat;
 		_chat = _api.Chat.CreateConversation();
 		// The prompt and examples below are written for this chat model; changing it may change
 		// how closely the reply keeps to the JSON-only format.

@@ -29,6 +29,8 @@ public partial class DemoEncounter : Node
         
 
         _api = new OpenAIAPI("YOUR_OPENAI_API_KEY");
+        // OPENAI_API_URL_FORMAT, where set, points the client at another chat service.
+        _api.ApiUrlFormat = Environment.GetEnvironmentVariable("OPENAI_API_URL_FORMAT") ?? _api.ApiUrlFormat;
 
         _opponentChat = _api.Chat.CreateConversation();
         _opponentChat.Model = Model.ChatGPTTurbo;

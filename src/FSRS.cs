@@ -39,8 +39,9 @@ public partial class FSRS : Node
 	{
 		FSRSStorageFile FSRSStorageFile = FSRSStorageFile.Load("data/memory_data.json");
 		
-		FSRSStorageElement oldWord = FSRSStorageFile[word] != null? FSRSStorageFile[word] : new FSRSStorageElement();
+		FSRSStorageElement oldWord = FSRSStorageFile.GetValueOrDefault(word) ?? new FSRSStorageElement();
 		oldWord.Card = new Card();
+		FSRSStorageFile[word] = oldWord;
 		
 		Directory.CreateDirectory("data/");
 		FSRSStorageFile.SaveTo("data/memory_data.json");
@@ -110,10 +111,11 @@ public partial class FSRS : Node
             .Select(kvp => kvp.Value._c)
             .ToList();
 
-		// A missing entry gets a card through NewCard, but the file object here was loaded
-		// earlier, so the second query reads the same data as the first.
+		// A missing entry gets a card through NewCard, which saves it, so the file is loaded again
+		// before the second query.
 		if (cards.Count == 0) {
 			NewCard(word);
+			FSRSStorageFile = FSRSStorageFile.Load("data/memory_data.json");
 			
 			cards = FSRSStorageFile
 				.Where(kvp => kvp.Key == word)
@@ -129,6 +131,7 @@ public partial class FSRS : Node
 		var card = log[(Grade)grade].Card;
 
 		FSRSStorageFile[word].Card = card;
+		FSRSStorageFile[word].Log = log[(Grade)grade].Log;
 
 		Directory.CreateDirectory("data/");
 		FSRSStorageFile.SaveTo("data/memory_data.json");
