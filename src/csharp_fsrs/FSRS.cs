@@ -51,6 +51,7 @@ namespace csharp_fsrs
             }
 
             Card again = cards[Grade.Again], hard = cards[Grade.Hard], good = cards[Grade.Good], easy = cards[Grade.Easy];
+            ulong goodInterval = Interval(good.Stability);
             switch (card.State)
             {
                 case State.New:
@@ -63,18 +64,17 @@ namespace csharp_fsrs
                 case State.Relearning:
                     Learn(again, card.State, now, 5);
                     Learn(hard, card.State, now, 10);
-                    ulong goodInterval = Interval(good.Stability);
                     Schedule(good, now, goodInterval);
                     Schedule(easy, now, Math.Max(Interval(easy.Stability), goodInterval + 1));
                     break;
                 case State.Review:
                     Learn(again, State.Relearning, now, 5);
                     again.Lapses = card.Lapses + 1;
-                    ulong hardInterval = Math.Min(Interval(hard.Stability), Interval(good.Stability));
-                    ulong reviewGoodInterval = Math.Max(Interval(good.Stability), hardInterval + 1);
+                    ulong hardInterval = Math.Min(Interval(hard.Stability), goodInterval);
+                    goodInterval = Math.Max(goodInterval, hardInterval + 1);
                     Schedule(hard, now, hardInterval);
-                    Schedule(good, now, reviewGoodInterval);
-                    Schedule(easy, now, Math.Max(Interval(easy.Stability), reviewGoodInterval + 1));
+                    Schedule(good, now, goodInterval);
+                    Schedule(easy, now, Math.Max(Interval(easy.Stability), goodInterval + 1));
                     break;
             }
 
