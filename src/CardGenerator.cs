@@ -11,8 +11,8 @@ public partial class CardGenerator : Node
 	/// </summary>
 	private OpenAIAPI _api;
 	/// <summary>
-	/// One conversation holds the system prompt, the few-shot examples and every word asked so far,
-	/// so later requests carry all earlier turns as context.
+	/// One conversation holds the system prompt and the few-shot examples; each word asked and its
+	/// reply are taken out again once answered, so every request carries the same context.
 	/// </summary>
 	private Conversation _chat;
 	/// <summary>
@@ -197,10 +197,13 @@ The generated result must be in JSON format. You will only generate JSON.
 		// The word goes in unchanged; blank or odd input is left for the model to answer with an
 		// "error" object as the examples show.
 		_chat.AppendUserInput(word);
+		ChatMessage input = _chat.Messages[^1];
 		
-		// Appends the reply to the conversation as well, so the history grows by one pair per
-		// call.
+		// Appends the reply to the conversation as well; both leave it again below, so the history
+		// does not grow past the model's context over a session.
 		Result = await _chat.GetResponseFromChatbotAsync();
+		_chat.Messages.Remove(_chat.MostRecentApiResult.Choices[0].Message);
+		_chat.Messages.Remove(input);
 		
 		EmitSignal(SignalName.Generated);
 		}

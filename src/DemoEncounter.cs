@@ -52,29 +52,38 @@ public partial class DemoEncounter : Node
             "Additionally, if you find the user's answer to be particularly idiomatic, you will commend them for it. " +
             "You will start your help directly without asking the user if they need it." );
 
-        // The monster speaks first. Sending is blocked until its opening message has fully
+        // The monster speaks first. Both buttons are blocked until its opening message has fully
         // streamed in.
         if(_leftButton != null)_leftButton.Disabled = true;
+        if(_rightButton != null)_rightButton.Disabled = true;
         var bubble = ResourceLoader.Load("res://scenes/dialog_bubble_left.tscn") is PackedScene scene
             ? scene.Instantiate()
             : null;
         PanelContainer subPanel = bubble as PanelContainer;
         _opponentChat.AppendSystemMessage("You speak English only. You play a role as a monster. You will create realistic conversation scenarios based on the word of the day for the user. You will start by explaining the part of speech, meaning, and usage of the word. Then, you will introduce a topic related to the word or one that encourages the user to use the word, and simulate a conversation with the user as if you were a native English speaker. If the conversation about a word's topic goes beyond three exchanges, or if the user expresses a desire to move on to the next word in any language, you will gracefully conclude the current topic. Then, you will introduce the next word in the same manner and continue the simulated dialogue until there are no more words. Once all words have been covered, you will inform the user that all the words have been practiced. You will only speak in English. You speak first. Today's words are 'dilute,' 'dissolve,' and 'reluctant.'");
         _opponentVBoxContainer?.AddChild(subPanel);
-        await foreach (var res in
-               _opponentChat.StreamResponseEnumerableFromChatbotAsync())
+        // The buttons come back and the collected text is reset even when the stream fails.
+        try
         {
-            (subPanel?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
-            // _leftChat starts as null. In C#, concatenating null with a string gives the string,
-            // so the first chunk needs no special case.
-            _leftChat = _leftChat + res;
+            await foreach (var res in
+                   _opponentChat.StreamResponseEnumerableFromChatbotAsync())
+            {
+                (subPanel?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
+                // _leftChat starts as null. In C#, concatenating null with a string gives the string,
+                // so the first chunk needs no special case.
+                _leftChat = _leftChat + res;
+            }
+            
+            // The partner receives the monster's opening explanation under the name "opponent", so it
+            // can give hints about the words before the player answers.
+            _partnerChat.AppendUserInputWithName("opponent",_leftChat);
         }
-        
-        if(_leftButton != null)_leftButton.Disabled = false;
-        // The partner receives the monster's opening explanation under the name "opponent", so it
-        // can give hints about the words before the player answers.
-        _partnerChat.AppendUserInputWithName("opponent",_leftChat);
-        _leftChat = "";
+        finally
+        {
+            if(_leftButton != null)_leftButton.Disabled = false;
+            if(_rightButton != null)_rightButton.Disabled = false;
+            _leftChat = "";
+        }
     }
     public override void _Process(double delta)
     {
@@ -130,13 +139,19 @@ public partial class DemoEncounter : Node
             _partnerChat.AppendUserInput(_textEdit.Text);
             _textEdit.Clear();
             _partnerVBoxContainer.AddChild(subPanel2);
-            await foreach (var res in
-                   _partnerChat.StreamResponseEnumerableFromChatbotAsync())
+            try
             {
-                (subPanel2?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
+                await foreach (var res in
+                       _partnerChat.StreamResponseEnumerableFromChatbotAsync())
+                {
+                    (subPanel2?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
+                }
             }
-            _leftButton.Disabled = false;
-            _rightButton.Disabled = false;
+            finally
+            {
+                _leftButton.Disabled = false;
+                _rightButton.Disabled = false;
+            }
         }
     }
 
@@ -157,34 +172,40 @@ public partial class DemoEncounter : Node
         _partnerChat.AppendUserInput(_textEdit.Text);
         _textEdit.Clear();
         _opponentVBoxContainer.AddChild(subPanel);
-        await foreach (var res in
-               _opponentChat.StreamResponseEnumerableFromChatbotAsync())
+        try
         {
-            (subPanel?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
-            // The streamed chunks are collected so the full reply can be forwarded to the partner
-            // once streaming ends.
-            _leftChat = _leftChat + res;
-        }
+            await foreach (var res in
+                   _opponentChat.StreamResponseEnumerableFromChatbotAsync())
+            {
+                (subPanel?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
+                // The streamed chunks are collected so the full reply can be forwarded to the partner
+                // once streaming ends.
+                _leftChat = _leftChat + res;
+            }
 
-        var bubble2 = ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") is PackedScene scene2
-            ? scene2.Instantiate()
-            : null;
-        PanelContainer subPanel2 = bubble2 as PanelContainer;
-        _partnerVBoxContainer.AddChild(subPanel2);
-        await foreach (var res in
-               _partnerChat.StreamResponseEnumerableFromChatbotAsync())
-        {
-            (subPanel2?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
+            var bubble2 = ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") is PackedScene scene2
+                ? scene2.Instantiate()
+                : null;
+            PanelContainer subPanel2 = bubble2 as PanelContainer;
+            _partnerVBoxContainer.AddChild(subPanel2);
+            await foreach (var res in
+                   _partnerChat.StreamResponseEnumerableFromChatbotAsync())
+            {
+                (subPanel2?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(res);
+            }
+            // The opponent's reply is handed to the partner only after the partner has answered the
+            // player. If it were appended before the partner stream, the partner would answer the
+            // monster's new question instead of correcting the player's last input. The partner still
+            // sees the question on its next turn.
+            _partnerChat.AppendUserInputWithName("opponent",_leftChat);
         }
-        // The opponent's reply is handed to the partner only after the partner has answered the
-        // player. If it were appended before the partner stream, the partner would answer the
-        // monster's new question instead of correcting the player's last input. The partner still
-        // sees the question on its next turn.
-        _partnerChat.AppendUserInputWithName("opponent",_leftChat);
-        // Reset so the next turn forwards only the new opponent reply, not the whole history
-        // again.
-        _leftChat = "";
-        _leftButton.Disabled = false;
-        _rightButton.Disabled = false;
+        finally
+        {
+            // Reset so the next turn forwards only the new opponent reply, not the whole history
+            // again, nor a reply cut off by a failed stream.
+            _leftChat = "";
+            _leftButton.Disabled = false;
+            _rightButton.Disabled = false;
+        }
     } 
 }

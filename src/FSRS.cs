@@ -50,13 +50,12 @@ public partial class FSRS : Node
 	public void LoadDueCards()
 	{
 		FSRSStorageFile FSRSStorageFile = FSRSStorageFile.Load("data/memory_data.json");
-		// Both bounds are whole Unix seconds; a card is due today when its Due falls within
-		// today's local calendar day.
-		var startOfDay = DateTime.Today.UnixTimestamp();
+		// The bound is whole Unix seconds; a card is due today when its Due falls before the end of
+		// today's local calendar day, so cards left overdue on earlier days are queued too.
 		var endOfDay = DateTime.Today.AddDays(1).AddMilliseconds(-1).UnixTimestamp();
 
         var dueWords = FSRSStorageFile
-			.Where(kvp => kvp.Value._c?.Due != null && kvp.Value._c.Due >= startOfDay && kvp.Value._c.Due <= endOfDay)
+			.Where(kvp => kvp.Value._c?.Due != null && kvp.Value._c.Due <= endOfDay)
             .Select(kvp => kvp.Key)
             .ToList();
 		

@@ -40,11 +40,12 @@ public class FSRSNodeTests : IDisposable
     }
 
     [Fact]
-    public void LoadDueCardsQueuesOnlyTodaysCards()
+    public void LoadDueCardsQueuesCardsDueByTheEndOfToday()
     {
         var store = new FSRSStorageFile
         {
             ["today"] = new FSRSStorageElement { Card = new Card() },
+            ["overdue"] = new FSRSStorageElement { Card = new Card(DateTime.Today.AddDays(-3)) },
             ["tomorrow"] = new FSRSStorageElement { Card = new Card(DateTime.Today.AddDays(1).AddHours(12)) }
         };
         Directory.CreateDirectory("data");
@@ -52,7 +53,7 @@ public class FSRSNodeTests : IDisposable
 
         _node.LoadDueCards();
 
-        Assert.Equal(new[] { "today" }, _node.DailyWords);
+        Assert.Equal(new[] { "today", "overdue" }, _node.DailyWords);
     }
 
     [Fact]

@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using ChatService;
 using Godot;
 using Godot.Bridge;
+using OpenAI_API.Chat;
 using Xunit;
 
 public class GameTests
@@ -18,19 +20,22 @@ public class GameTests
     }
 
     [Fact]
-    public void CardGeneratorSetsResultAndEmitsGenerated()
+    public void CardGeneratorSetsResultAndEmitsGeneratedWithoutGrowingItsConversation()
     {
         SynchronizationContext.SetSynchronizationContext(new GodotSynchronizationContext());
         var generator = new CardGenerator();
         generator._Ready();
         int generated = 0;
         generator.Connect(CardGenerator.SignalName.Generated, Callable.From(() => generated++));
+        var chat = (Conversation)typeof(CardGenerator).GetField("_chat", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(generator);
+        int promptAndExamples = chat.Messages.Count;
 
         foreach (var (word, count) in new[] { ("orange", 1), ("reluctant", 2) })
         {
             generator.GenerateCard(word);
             GameStart.RunUntil(() => generated == count);
             Assert.Equal(word, generator.Result);
+            Assert.Equal(promptAndExamples, chat.Messages.Count);
         }
     }
 
@@ -40,6 +45,7 @@ public class GameTests
         var encounter = new DemoEncounter();
         parent = EncounterScene.Build(encounter);
         encounter._Ready();
+        Assert.True(Button(encounter, "Debugger4").Disabled, "the partner waits for the opening too");
         GameStart.RunUntil(() => !Button(encounter, "Debugger2").Disabled);
         return encounter;
     }
