@@ -102,15 +102,15 @@ public class _ReviewLog {
 
     public csharp_fsrs.ReviewLog To() => new() {
         Rating = (csharp_fsrs.Rating)Rating,
-        PrevDue = DataHandler.ToUnixTime(PrevDue),
+        PrevDue = DataHandler.ToDateTime(PrevDue),
         PrevStability = PrevStability,
         PrevDifficulty = PrevDifficulty,
         PrevElapsedDays = PrevElapsedDays,
         PrevScheduledDays = PrevScheduledDays,
         PrevState = (csharp_fsrs.State)PrevState,
-        PrevLastReview = DataHandler.ToUnixTime(PrevLastReview),
+        PrevLastReview = DataHandler.ToDateTime(PrevLastReview),
         ElapsedDays = ElapsedDays,
-        Review = DataHandler.ToUnixTime(Review)
+        Review = DataHandler.ToDateTime(Review)
     };
 }
 
@@ -141,7 +141,7 @@ public class _Card {
     /// Every field is set from the stored values after the constructor runs.
     /// </summary>
     public csharp_fsrs.Card To() => new(null) {
-        Due = DataHandler.ToUnixTime(Due),
+        Due = DataHandler.ToDateTime(Due),
         Stability = Stability,
         Difficulty = Difficulty,
         ElapsedDays = ElapsedDays,
@@ -149,6 +149,6 @@ public class _Card {
         Reps = Reps,
         Lapses = Lapses,
         State = (csharp_fsrs.State)State,
-        LastReview = DataHandler.ToUnixTime(LastReview)
+        LastReview = DataHandler.ToDateTime(LastReview)
     };
 }
