@@ -56,10 +56,7 @@ public partial class DemoEncounter : Node
         // streamed in.
         if(_leftButton != null)_leftButton.Disabled = true;
         if(_rightButton != null)_rightButton.Disabled = true;
-        var bubble = ResourceLoader.Load("res://scenes/dialog_bubble_left.tscn") is PackedScene scene
-            ? scene.Instantiate()
-            : null;
-        PanelContainer subPanel = bubble as PanelContainer;
+        PanelContainer subPanel = (ResourceLoader.Load("res://scenes/dialog_bubble_left.tscn") as PackedScene)?.Instantiate() as PanelContainer;
         _opponentChat.AppendSystemMessage("You speak English only. You play a role as a monster. You will create realistic conversation scenarios based on the word of the day for the user. You will start by explaining the part of speech, meaning, and usage of the word. Then, you will introduce a topic related to the word or one that encourages the user to use the word, and simulate a conversation with the user as if you were a native English speaker. If the conversation about a word's topic goes beyond three exchanges, or if the user expresses a desire to move on to the next word in any language, you will gracefully conclude the current topic. Then, you will introduce the next word in the same manner and continue the simulated dialogue until there are no more words. Once all words have been covered, you will inform the user that all the words have been practiced. You will only speak in English. You speak first. Today's words are 'dilute,' 'dissolve,' and 'reluctant.'");
         _opponentVBoxContainer?.AddChild(subPanel);
         // The buttons come back and the collected text is reset even when the stream fails.
@@ -103,10 +100,7 @@ public partial class DemoEncounter : Node
         // only of whitespace still passes this check.
         if (_textEdit.Text != "")
         {
-            var bubble = ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") is PackedScene scene
-                ? scene.Instantiate()
-                : null;
-            PanelContainer subPanel = bubble as PanelContainer;
+            PanelContainer subPanel = (ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") as PackedScene)?.Instantiate() as PanelContainer;
             (subPanel?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(_textEdit.Text);
             // The player's message appears as a right-side bubble in the opponent column.
             // _sendLeft reads _textEdit.Text again before clearing it, so the text must not be
@@ -119,10 +113,7 @@ public partial class DemoEncounter : Node
     {
         if (_textEdit.Text != "")
         {
-            var bubble = ResourceLoader.Load("res://scenes/dialog_bubble_left.tscn") is PackedScene scene
-                ? scene.Instantiate()
-                : null;
-            PanelContainer subPanel = bubble as PanelContainer;
+            PanelContainer subPanel = (ResourceLoader.Load("res://scenes/dialog_bubble_left.tscn") as PackedScene)?.Instantiate() as PanelContainer;
             (subPanel?.GetNode("RichTextLabel") as RichTextLabel)?.AppendText(_textEdit.Text);
             _partnerVBoxContainer.AddChild(subPanel);
 
@@ -130,10 +121,7 @@ public partial class DemoEncounter : Node
             // conversation at a time.
             _leftButton.Disabled = true;
             _rightButton.Disabled = true;
-            var bubble2 = ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") is PackedScene scene2
-                ? scene2.Instantiate()
-                : null;
-            PanelContainer subPanel2 = bubble2 as PanelContainer;
+            PanelContainer subPanel2 = (ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") as PackedScene)?.Instantiate() as PanelContainer;
             // A question to the partner is added to the partner conversation only. The monster
             // never sees it, so asking for help does not count as an answer.
             _partnerChat.AppendUserInput(_textEdit.Text);
@@ -161,10 +149,7 @@ public partial class DemoEncounter : Node
         // starting on a conversation that is still producing a reply.
         _leftButton.Disabled = true;
         _rightButton.Disabled = true;
-        var bubble = ResourceLoader.Load("res://scenes/dialog_bubble_left.tscn") is PackedScene scene
-            ? scene.Instantiate()
-            : null;
-        PanelContainer subPanel = bubble as PanelContainer;
+        PanelContainer subPanel = (ResourceLoader.Load("res://scenes/dialog_bubble_left.tscn") as PackedScene)?.Instantiate() as PanelContainer;
         
         _opponentChat.AppendUserInput(_textEdit.Text);
         // The player's answer goes into both conversations. The monster continues the quiz, and
@@ -183,10 +168,7 @@ public partial class DemoEncounter : Node
                 _leftChat = _leftChat + res;
             }
 
-            var bubble2 = ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") is PackedScene scene2
-                ? scene2.Instantiate()
-                : null;
-            PanelContainer subPanel2 = bubble2 as PanelContainer;
+            PanelContainer subPanel2 = (ResourceLoader.Load("res://scenes/dialog_bubble_right.tscn") as PackedScene)?.Instantiate() as PanelContainer;
             _partnerVBoxContainer.AddChild(subPanel2);
             await foreach (var res in
                    _partnerChat.StreamResponseEnumerableFromChatbotAsync())
