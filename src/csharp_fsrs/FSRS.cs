@@ -128,11 +128,11 @@ namespace csharp_fsrs
             return (ulong)Math.Clamp(days, 1, _p.MaximumInterval);
         }
 
-        private double InitDifficulty(Grade grade) => Math.Clamp(_p.W[4] - ((int)grade - 3) * _p.W[5], 1, 10);
+        private double InitDifficulty(Grade grade) => Math.Clamp(_p.W[4] - (grade - Grade.Good) * _p.W[5], 1, 10);
 
         private double NextDifficulty(double d, Grade grade)
         {
-            double next = _p.W[7] * InitDifficulty(Grade.Good) + (1 - _p.W[7]) * (d - _p.W[6] * ((int)grade - 3));
+            double next = _p.W[7] * InitDifficulty(Grade.Good) + (1 - _p.W[7]) * (d - _p.W[6] * (grade - Grade.Good));
             return Math.Clamp(next, 1, 10);
         }
 
