@@ -1,9 +1,9 @@
 namespace csharp_fsrs
 {
     /// <summary>
-    /// RecordInfo's output
+    /// Repeat's output, one per grade
     /// <p>
-    /// _Stores the Card after an answer has been selected and sets the log of what the previous card was and its next answer time.</p>
+    /// Stores the Card after an answer has been selected and sets the log of what the previous card was and its next answer time.</p>
     /// 
     /// Property: Card, Log
     /// </summary>
